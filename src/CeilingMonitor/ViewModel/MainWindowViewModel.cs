@@ -11,7 +11,6 @@ using System.Windows.Input;
 
 using MVVM_Dialogs.Service;
 using MVVM_Dialogs.Service.FrameworkDialogs.OpenFile;
-using MVVM_Dialogs.Service.FrameworkDialogs.SaveFile;
 
 
 using CeilingMonitor.Model;

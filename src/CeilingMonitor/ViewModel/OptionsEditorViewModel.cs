@@ -229,6 +229,18 @@ namespace CeilingMonitor.ViewModel
             }
         }
 
+        public string UserText
+        {
+            get
+            {
+                return ((App)App.Current).CMSettings.UserText;
+            }
+            set
+            {
+                ((App)App.Current).CMSettings.UserText = value;
+            }
+        }
+
         // property used to bind user input and pass password related data to bject CMSettings (Cetings model)
         public string Password
         {
