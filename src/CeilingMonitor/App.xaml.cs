@@ -37,9 +37,13 @@ namespace CeilingMonitor
         {
             base.OnStartup(e);
 
-            // A first start has no saved rooms list.
+            // A first start has no saved rooms list; an empty one is saved so that a reload of
+            // the settings finds it too.
             if (CMSettings.RoomsList == null)
+            {
                 CMSettings.RoomsList = new ObservableCollection<Room>();
+                CMSettings.Save();
+            }
 
             DialogService dialogService = new DialogService(new WindowViewModelMappings());
             ServiceLocator.Register<IDialogService>(() => dialogService);
