@@ -10,7 +10,7 @@ namespace CeilingMonitor.Model
     /// A patient's details and readings. The name, hospital ID, date of birth and administration
     /// date are required; a date of DateTime.MinValue means it has not been entered.
     /// </summary>
-    public class Patient : INotifyPropertyChanged, IDataErrorInfo
+    public class Patient : NotifyPropertyChangedBase, IDataErrorInfo
     {
         static readonly string[] ValidatedProperties = { "PatientName", "HospitalID", "DateOfBirth", "AdministrationDate" };
 
@@ -187,31 +187,6 @@ namespace CeilingMonitor.Model
                         return null;
                 }
             }
-        }
-
-        #endregion
-
-        #region INotifyPropertyChanged Members
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged(string propertyName)
-        {
-            PropertyChangedEventHandler PC = PropertyChanged;
-            if (PC != null)
-            {
-                PC(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-
-        private bool SetValue<T>(ref T field, T value, string propertyName)
-        {
-            if (Equals(field, value))
-                return false;
-
-            field = value;
-            OnPropertyChanged(propertyName);
-            return true;
         }
 
         #endregion

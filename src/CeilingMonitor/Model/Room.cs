@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Xml.Serialization;
 
 namespace CeilingMonitor.Model
@@ -8,7 +7,7 @@ namespace CeilingMonitor.Model
     /// One measurement room with its ratemeter. Only the name, ratemeter ID, last patient file
     /// path and accepted background are saved in the settings; everything else is run-time state.
     /// </summary>
-    public class Room : INotifyPropertyChanged
+    public class Room : NotifyPropertyChangedBase
     {
         /// <summary>
         /// Length of a patient reading in seconds.
@@ -282,29 +281,6 @@ namespace CeilingMonitor.Model
                 CommunicationsFailure = true;
         }
 
-        #region INotifyPropertyChanged Members
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged(string propertyName)
-        {
-            PropertyChangedEventHandler PC = PropertyChanged;
-            if (PC != null)
-            {
-                PC(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-
-        private bool SetValue<T>(ref T field, T value, string propertyName)
-        {
-            if (Equals(field, value))
-                return false;
-
-            field = value;
-            OnPropertyChanged(propertyName);
-            return true;
-        }
-
         private void SetFault(ref bool field, bool value, string propertyName)
         {
             SetValue(ref field, value, propertyName);
@@ -312,7 +288,5 @@ namespace CeilingMonitor.Model
             bool error = nvrFail || hvFail || lowBattery || deadtimeSettingMismatch || overrange || communicationsFailure;
             SetValue(ref ratemeterError, error, "RatemeterError");
         }
-
-        #endregion
     }
 }
