@@ -44,7 +44,6 @@ namespace CeilingMonitor.Model
         bool deadtimeSettingMismatch;
         bool overrange;
         bool communicationsFailure = true;
-        bool ratemeterError = true;
         int secondsWithoutReply;
 
         public Room()
@@ -239,7 +238,7 @@ namespace CeilingMonitor.Model
         [XmlIgnore]
         public bool RatemeterError
         {
-            get { return ratemeterError; }
+            get { return nvrFail || hvFail || lowBattery || deadtimeSettingMismatch || overrange || communicationsFailure; }
         }
 
         #endregion
@@ -281,12 +280,14 @@ namespace CeilingMonitor.Model
                 CommunicationsFailure = true;
         }
 
+        /// <summary>
+        /// Sets a fault flag, and raises RatemeterError when that changes it.
+        /// </summary>
         private void SetFault(ref bool field, bool value, string propertyName)
         {
-            SetValue(ref field, value, propertyName);
-
-            bool error = nvrFail || hvFail || lowBattery || deadtimeSettingMismatch || overrange || communicationsFailure;
-            SetValue(ref ratemeterError, error, "RatemeterError");
+            bool wasError = RatemeterError;
+            if (SetValue(ref field, value, propertyName) && RatemeterError != wasError)
+                OnPropertyChanged("RatemeterError");
         }
     }
 }
