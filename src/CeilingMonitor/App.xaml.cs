@@ -1,8 +1,6 @@
 using System;
-using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Threading;
-using CeilingMonitor.Model;
 using CeilingMonitor.ViewModel;
 using MVVM_Dialogs.Service;
 using MVVM_Dialogs.Service.FrameworkDialogs.FolderBrowse;
@@ -36,14 +34,6 @@ namespace CeilingMonitor
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-
-            // A first start has no saved rooms list; an empty one is saved so that a reload of
-            // the settings finds it too.
-            if (CMSettings.RoomsList == null)
-            {
-                CMSettings.RoomsList = new ObservableCollection<Room>();
-                CMSettings.Save();
-            }
 
             DialogService dialogService = new DialogService(new WindowViewModelMappings());
             ServiceLocator.Register<IDialogService>(() => dialogService);
