@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace CeilingMonitor.Model
 {
     /// <summary>
-    /// Change notification for the room and patient: SetValue raises PropertyChanged only when
+    /// Change notification for the room, the patient and the background status: SetValue raises PropertyChanged only when
     /// the value really changes.
     /// </summary>
     public abstract class NotifyPropertyChangedBase : INotifyPropertyChanged

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using CeilingMonitor.Model;
 
 namespace CeilingMonitor.ViewModel
@@ -7,7 +6,7 @@ namespace CeilingMonitor.ViewModel
     /// <summary>
     /// Shows one background count and its status against the warnings set in the options.
     /// </summary>
-    public class BackgroundStatusViewModel : INotifyPropertyChanged
+    public class BackgroundStatusViewModel : NotifyPropertyChangedBase
     {
         BackgroundDetails details;
         BackgroundCountStatus status = BackgroundCountStatus.Invalid;
@@ -68,20 +67,5 @@ namespace CeilingMonitor.ViewModel
             status = BackgroundCountStatus.Invalid;
             OnPropertyChanged(null);
         }
-
-        #region INotifyPropertyChanged Members
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged(string propertyName)
-        {
-            PropertyChangedEventHandler PC = PropertyChanged;
-            if (PC != null)
-            {
-                PC(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-
-        #endregion
     }
 }
