@@ -107,8 +107,8 @@ namespace IxnoLio
         /// <summary>
         /// The literal token "Overrange" counts as a good value, but parsedDouble is then left
         /// unchanged, so it still holds the earlier reading. When a number is rejected, TryParse
-        /// sets parsedDouble to 0 and parsedStringOut is left unchanged. Numbers are parsed with
-        /// the current culture's format.
+        /// sets parsedDouble to 0 and parsedStringOut is left unchanged. Numbers are parsed in the
+        /// invariant format the ratemeter sends, whatever the current culture.
         /// </summary>
         private bool ParseDoubleValue(string st, ref string parsedStringOut, ref bool Overrange, ref double parsedDouble)
         {
@@ -118,7 +118,7 @@ namespace IxnoLio
                 parsedStringOut = st;
                 return true;
             }
-            if (double.TryParse(st, out parsedDouble))
+            if (double.TryParse(st, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedDouble))
             {
                 parsedStringOut = st;
                 return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using IxnoLio;
 using Xunit;
@@ -174,6 +175,21 @@ namespace CeilingMonitor.Tests
             Assert.Equal(ModeSpecifier.DoseRate, parser.ResponseMode);
             Assert.Equal(4563, parser.DoseRate);
             Assert.Equal("nSv/h", parser.DoseRateUnitString);
+        }
+
+        [Fact]
+        public void FractionalValueIsReadWithADotUnderAnyCulture()
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(45.63, Parse("DR 0101 1 800V 6500mV |D 45.63 nSv/h").DoseRate);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
         }
 
         [Theory]
