@@ -756,7 +756,6 @@ namespace CeilingMonitor.ViewModel
 
                 // The user may have changed the mapping between the rooms and the Ratemeters or changed the number of rooms. In this case we need to
                 // recreate the rooms collection so the display reflects the correct mapping as stored in: ((App)(App.Current)).CMSettings._roomsList
-                UpdateRoomBackroundStatus();
                 // Rooms are rebuilt only when the room list changed, because rebuilding resets the
                 // selection to the first room and replaces every room view model.
                 if (optionsEditorViewModel.IsDirtyRoomsList)
@@ -768,7 +767,7 @@ namespace CeilingMonitor.ViewModel
                     // ratemeters that no longer map to a room.
                     serialCommsHandler.RequiredIDList = CreateIDList();
                 }
-                
+                UpdateRoomBackroundStatus();
             }
             else
             {
