@@ -51,13 +51,13 @@ namespace CeilingMonitor.ViewModel
 
         RoomViewModel currentRoomViewModel;
 
-        ICommand createPatiemtDetailsCommand;
+        ICommand createPatientDetailsCommand;
         ICommand patientMenuItemCommand;
         ICommand editPatientDetailsCommand;
         ICommand openPatientDetailsCommand;
         ICommand closePatientDetailsCommand;
         ICommand resumePatientDetailsCommand;
-        ICommand setuptMenuItemCommand;
+        ICommand setupMenuItemCommand;
         ICommand lockOptionsCommand;
         ICommand optionsEdit;
         ICommand helpCommand;
@@ -92,7 +92,7 @@ namespace CeilingMonitor.ViewModel
             OptionSettingsLocked = ((App)(App.Current)).CMSettings.RequirePassword;
 
             // Check if any rooms have valid settings for a background file
-            UpdateRoomBackroundStatus();
+            UpdateRoomBackgroundStatus();
 
 
             
@@ -225,18 +225,18 @@ namespace CeilingMonitor.ViewModel
         {
             get
             {
-                if (createPatiemtDetailsCommand == null)
+                if (createPatientDetailsCommand == null)
                 {
-                    createPatiemtDetailsCommand = new RelayCommand(
+                    createPatientDetailsCommand = new RelayCommand(
                         param => this.CreatePatientDetails_Executed(),
                         param => this.CreatePatientDetails_CanExecute()
                         );
                 }
-                return createPatiemtDetailsCommand;
+                return createPatientDetailsCommand;
             }
             set
             {
-                createPatiemtDetailsCommand = value;
+                createPatientDetailsCommand = value;
             }
         }
 
@@ -341,24 +341,24 @@ namespace CeilingMonitor.ViewModel
             }
         }
 
-        #region SetuptMenuItemCommand
+        #region SetupMenuItemCommand
 
-        public ICommand SetuptMenuItemCommand
+        public ICommand SetupMenuItemCommand
         {
             get
             {
-                if (setuptMenuItemCommand == null)
+                if (setupMenuItemCommand == null)
                 {
-                    setuptMenuItemCommand = new RelayCommand(
-                        param => this.SetuptMenuItemCommand_Execute(),
+                    setupMenuItemCommand = new RelayCommand(
+                        param => this.SetupMenuItemCommand_Execute(),
                         param => this.SetupMenuItemCommand_CanExecute()
                         );
                 }
-                return setuptMenuItemCommand;
+                return setupMenuItemCommand;
             }
             set
             {
-                setuptMenuItemCommand = value;
+                setupMenuItemCommand = value;
             }
         }
 
@@ -686,7 +686,7 @@ namespace CeilingMonitor.ViewModel
         }
 
 
-        private void SetuptMenuItemCommand_Execute()
+        private void SetupMenuItemCommand_Execute()
         {
         }
 
@@ -767,7 +767,7 @@ namespace CeilingMonitor.ViewModel
                     // ratemeters that no longer map to a room.
                     serialCommsHandler.RequiredIDList = CreateIDList();
                 }
-                UpdateRoomBackroundStatus();
+                UpdateRoomBackgroundStatus();
             }
             else
             {
@@ -804,7 +804,7 @@ namespace CeilingMonitor.ViewModel
         private void CheckBackgrounds_Execute()
         {
             // Refresh the background status of every room before showing the checker
-            UpdateRoomBackroundStatus();
+            UpdateRoomBackgroundStatus();
 
             BackgroundCheckerViewModel backgroundCheckerViewModel = new BackgroundCheckerViewModel(Rooms);
 
@@ -849,7 +849,7 @@ namespace CeilingMonitor.ViewModel
         /// Recomputes each room's background status from its stored background details; run after
         /// settings change and before the checker opens.
         /// </summary>
-        private void UpdateRoomBackroundStatus()
+        private void UpdateRoomBackgroundStatus()
         {
             foreach (RoomViewModel r in this.Rooms)
             {
