@@ -416,10 +416,10 @@ namespace CeilingMonitor.ViewModel
             this.IsDirtyRoomsList = false;
         }
 
-        public OptionsEditorViewModel(IDialogService dialogService, Func<IFolderBrowserDialog> _foldeBrowserDialogFactory)
+        public OptionsEditorViewModel(IDialogService dialogService, Func<IFolderBrowserDialog> folderBrowserDialogFactory)
         {
             this.dialogService = dialogService;
-            this.folderBrowserDialogFactory = _foldeBrowserDialogFactory;
+            this.folderBrowserDialogFactory = folderBrowserDialogFactory;
         }
         #endregion
 
@@ -476,7 +476,7 @@ namespace CeilingMonitor.ViewModel
 
         private bool AddRoom_CanExecute()
         {
-            return (this.IsUniqeRoomName()
+            return (this.IsUniqueRoomName()
                 &&
                 this.IsValidAndUniqueRatemeterID()
                 &&
@@ -589,7 +589,7 @@ namespace CeilingMonitor.ViewModel
             return true;
         }
 
-        private bool IsUniqeRoomName()
+        private bool IsUniqueRoomName()
         {
             if (String.IsNullOrWhiteSpace(this.NewRoomName))
             {
