@@ -133,7 +133,7 @@ namespace IxnoLio
             get { return flagsOverrange.HasFlag(FlagsOverrange.ProbeLimitExceeded); }
         }
 
-        public bool Overrange_ProbeHarwareDetection
+        public bool Overrange_ProbeHardwareDetection
         {
             get { return flagsOverrange.HasFlag(FlagsOverrange.HardwareOverrange); }
         }

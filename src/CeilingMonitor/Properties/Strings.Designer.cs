@@ -167,9 +167,9 @@ namespace CeilingMonitor.Properties {
         /// <summary>
         ///   Looks up a localized string similar to A room name is required !.
         /// </summary>
-        public static string Room_Error_MissingRoomtName {
+        public static string Room_Error_MissingRoomName {
             get {
-                return ResourceManager.GetString("Room_Error_MissingRoomtName", resourceCulture);
+                return ResourceManager.GetString("Room_Error_MissingRoomName", resourceCulture);
             }
         }
         
