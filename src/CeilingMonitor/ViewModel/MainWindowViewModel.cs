@@ -992,9 +992,6 @@ namespace CeilingMonitor.ViewModel
 
                 if (parser.IsValid)
                 {
-                    
-                    parser.ReceivedString = commPacket.ReceivedString;
-
                     Room r = GetRoomFromRatemeterID(parser.UnitSerialNumber);
 
                     // An ID outside the room list is dropped without notice.
